@@ -1,0 +1,12 @@
+using Milerel.DataServices.Common.Interfaces;
+using Milerel.DataServices.Common.MilerelAPIIntegration;
+namespace Milerel.DataServices.Business.Generated.OBNORA.Entities
+{
+    /// <summary>
+    /// Singular-named alias that reuses the plural questionnaire manager unchanged.
+    /// </summary>
+    public class WebShoppingCartItemQuestionnaireEntityManager : WebShoppingCartItemQuestionnairesEntityManager, IEntityManager
+    {
+        
+    }
+}
