@@ -1,4 +1,3 @@
-using Milerel.DataServices.Common.Enums;
 using Milerel.DataServices.Common.Exceptions;
 using System;
 using System.Collections.Generic;
@@ -12,8 +11,6 @@ using TIMSS.API.Core;
 namespace Milerel.DataServices.Business.Generated.OBNORA.ServiceOperations
 {
     using Milerel.DataServices.Common;
-    using Milerel.DataServices.Common.Headers;
-    using Milerel.DataServices.Service;
     using Milerel.DataServices.Common.Helpers;
     using Milerel.Logging;
     /// <summary>

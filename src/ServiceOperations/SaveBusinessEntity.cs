@@ -6,7 +6,6 @@ using System.Reflection;
 
 using Milerel.DataServices.Common.Interfaces;
 using Milerel.DataServices.Common.MilerelAPIIntegration;
-using Milerel.DataServices.Common.Factories;
 using Milerel.DataServices.Common.Exceptions;
 using Milerel.DataServices.Common.ServiceInfoDefinition;
 using Milerel.DataServices.Common.Helpers;

@@ -11,8 +11,6 @@ using TIMSS.Server.BusinessMessages.FileUploadDownload;
 namespace Milerel.DataServices.Business.Generated.Base.ServiceOperations
 {
     using Milerel.DataServices.Common;
-    using Milerel.DataServices.Common.Headers;
-    using Milerel.DataServices.Service;
     using Milerel.DataServices.Common.Helpers;
     using Milerel.Logging;
 
