@@ -31,6 +31,24 @@ namespace Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Folder, "store", "CustomerImages", "1.profile.png")));
         }
 
+        /// <summary>
+        /// A request stream that hands out at most two bytes a read, as a network stream may.
+        /// </summary>
+        private sealed class ChunkedStream : MemoryStream
+        {
+            public ChunkedStream(byte[] buffer) : base(buffer) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 2));
+            public override int Read(Span<byte> buffer) => base.Read(buffer.Slice(0, Math.Min(buffer.Length, 2)));
+        }
+
+        [Fact]
+        public void ImageReadInPiecesIsUploadedWhole()
+        {
+            new UploadCusImageMobile().Upload("000001", 0, new ChunkedStream(new byte[] { 1, 2, 3, 4, 5 }), Model);
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(Download("CustomerImages", "000001-0")));
+        }
+
         [Fact]
         public void SecondUploadUpdatesTheSameImage()
         {

@@ -173,7 +173,7 @@ namespace Milerel.DataServices.Business.Generated.Base.ServiceOperations
         private byte[] ReadFileBytes(Stream stream)
         {
             var imageBytes = new byte[stream.Length];
-            stream.Read(imageBytes, 0, imageBytes.Length);
+            stream.ReadExactly(imageBytes, 0, imageBytes.Length);
             return imageBytes;
         }
     }
