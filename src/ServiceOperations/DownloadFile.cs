@@ -46,6 +46,7 @@ namespace Milerel.DataServices.Business.Generated.OBNORA.ServiceOperations
 
                 UploadResourceType workflowDataResourceType;
                 UploadResourceType customerImagesResourceType;
+                UploadResourceType dcdFilesResourceType;
                 if (Enum.TryParse("WorkflowData", out workflowDataResourceType) && Enum.TryParse("CustomerImages", out customerImagesResourceType) && resourceType == workflowDataResourceType)
                 {
                     uploadPath = this.GetUploadPath(customerImagesResourceType.ToString(), additionalPathExtension);
@@ -87,7 +88,7 @@ namespace Milerel.DataServices.Business.Generated.OBNORA.ServiceOperations
                         bool shouldCheckFileHashesToOverwrite = false;
                         if (File.Exists(downloadPath))
                         {
-                            if (Enum.TryParse("DCDFiles", out workflowDataResourceType) && resourceType == workflowDataResourceType)
+                            if (Enum.TryParse("DCDFiles", out dcdFilesResourceType) && resourceType == dcdFilesResourceType)
                             {
                                 shouldCheckFileHashesToOverwrite = true;
                                 //Download file to a new temp file and verify hashes before returning file from local
